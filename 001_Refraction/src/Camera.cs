@@ -81,7 +81,7 @@ namespace Refraction
 
         public override void Update(GameTime gameTime)
         {
-            
+            GenerateFrustum();
         }
     }
 }

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -65,7 +64,7 @@ namespace Refraction
 
             string[] skyBoxAssets = new string[]
             {
-                "Textures/cubemap"
+                "Textures/cubeMap"
             };
 
             SkyBox skyBox = new SkyBox(this, "Models/skybox", "Shaders/skybox", skyBoxAssets[0]);

@@ -71,7 +71,7 @@ namespace WaterExample
 
         public override void Update(GameTime gameTime)
         {
-
+            GenerateFrustum();
         }
 
         #endregion

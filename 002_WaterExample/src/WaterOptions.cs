@@ -21,8 +21,8 @@ namespace WaterExample
         public Vector2 WaveMapVelocity0;
         public Vector2 WaveMapVelocity1;
 
-        public string WaveMapAsset0;
-        public string WaveMapAsset1;
+        public string WaveMapAsset0 = "Textures/waveMap0";
+        public string WaveMapAsset1 = "Textures/waveMap1";
 
         public Vector4 WaterColor;
 
