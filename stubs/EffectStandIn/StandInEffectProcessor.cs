@@ -24,7 +24,7 @@ public class StandInEffectProcessor : EffectProcessor
 {
     class Parameter
     {
-        public string Name, Type;
+        public string Name;
         public byte Class, ParameterType, Rows, Columns;
         public int Elements;
         public float[] Values;
@@ -33,6 +33,7 @@ public class StandInEffectProcessor : EffectProcessor
     public override CompiledEffectContent Process(EffectContent input, ContentProcessorContext context)
     {
         TextWriter output = Console.Out, error = Console.Error;
+        string failure;
         try
         {
             // MonoGame's attempt prints its failure; keep it out of the build's output.
@@ -40,15 +41,17 @@ public class StandInEffectProcessor : EffectProcessor
             Console.SetError(TextWriter.Null);
             return base.Process(input, context);
         }
-        catch (Exception)
+        catch (Exception e)
         {
+            failure = e.Message.Trim();
         }
         finally
         {
             Console.SetOut(output);
             Console.SetError(error);
         }
-        context.Logger.LogMessage("{0}: built as a plain stand-in effect", input.Identity.SourceFilename);
+        context.Logger.LogMessage("{0}: MonoGame's EffectProcessor failed ({1}); built as a plain stand-in effect",
+            input.Identity.SourceFilename, failure);
         return new CompiledEffectContent(Build(input.EffectCode));
     }
 
@@ -77,7 +80,7 @@ public class StandInEffectProcessor : EffectProcessor
         var matrices = new[] { "World", "View", "Projection" }
             .Select(name => parameters.FindIndex(p => p.Name == name && p.Class == 2 && p.Elements == 0))
             .Where(index => index >= 0).ToList();
-        int texture = parameters.FindIndex(p => p.ParameterType == 7 || p.Type.ToLowerInvariant() == "texture");
+        int texture = parameters.FindIndex(p => p.ParameterType == 5 || p.ParameterType == 7);
 
         var body = new MemoryStream();
         var writer = new BinaryWriter(body);
@@ -161,8 +164,8 @@ public class StandInEffectProcessor : EffectProcessor
             @"^(?:(?:uniform|extern|shared|const)\s+)*(\w+)\s+(\w+)\s*(?:\[\s*(\d+)\s*\])?\s*(?::\s*\w+\s*)?(?:<[^>]*>\s*)?(?:=\s*([\s\S]*))?$");
         if (!m.Success)
             return null;
-        string type = m.Groups[1].Value, lower = type.ToLowerInvariant();
-        var p = new Parameter { Name = m.Groups[2].Value, Type = type, Rows = 1, Columns = 1 };
+        string lower = m.Groups[1].Value.ToLowerInvariant();
+        var p = new Parameter { Name = m.Groups[2].Value, Rows = 1, Columns = 1 };
         if (m.Groups[3].Success)
             p.Elements = int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
         Match numeric = Regex.Match(lower, @"^(float|half|double|int|bool)([1-4])?(?:x([1-4]))?$");

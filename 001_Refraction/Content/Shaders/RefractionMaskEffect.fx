@@ -35,7 +35,6 @@ technique RefractionMask
     pass Pass1
     {
         ColorWriteEnable = 0;
-        ColorWriteEnable1 = Red | Green | Blue | Alpha;
         VertexShader = compile vs_2_0 VertexShaderFunction();
         PixelShader = compile ps_2_0 PixelShaderFunction();
     }
