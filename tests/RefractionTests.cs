@@ -34,7 +34,7 @@ public sealed class RefractionTests : IDisposable
         Assert.Equal(new Rectangle(640, 0, 640, 760), Field<Viewport>(_game, "_rightViewport").Bounds);
         Assert.Equal(Keys.D3, Field<Keys>(_game, "_leftViewportMethod"));
         Assert.Equal(Keys.F3, Field<Keys>(_game, "_rightViewportMethod"));
-        Assert.Equal("IOR: 1.33", "IOR: " + Actor.IOR.ToString("F"));
+        Assert.Equal("1.33", Actor.IOR.ToString("F"));
         Assert.Single(_game.Components.OfType<SkyBox>());
         Assert.True(Field<CModel>(_game, "_cModel").Visible);
         Assert.True(Field<SnellsLaw>(_game, "_snellsLaw").Visible);
