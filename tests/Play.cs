@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
@@ -38,23 +39,31 @@ static class Play
     public static void DragRight(Game game, int dx)
     {
         game.RunOneFrame(); // the camera puts the pointer back in the window's centre
+        int x = Mouse.GetState().X;
         Xdotool("mousedown 3 mousemove_relative -- " + dx + " 0");
         try
         {
-            PumpEvents(game);
+            WaitFor(game, () => Mouse.GetState().RightButton == ButtonState.Pressed && Mouse.GetState().X != x);
             game.RunOneFrame();
         }
         finally
         {
             Xdotool("mouseup 3");
+            WaitFor(game, () => Mouse.GetState().RightButton == ButtonState.Released);
         }
     }
 
-    /// <summary>Lets SDL read the X events, as Game.Run does before each frame.</summary>
-    static void PumpEvents(Game game)
+    /// <summary>Lets SDL read the X events, as Game.Run does before each frame, until the
+    /// condition holds.</summary>
+    static void WaitFor(Game game, Func<bool> condition)
     {
         object platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
-        platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(platform, null);
+        MethodInfo pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+        for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 2000 && !condition();)
+        {
+            Thread.Sleep(10);
+            pumpEvents.Invoke(platform, null);
+        }
     }
 
     static void Xdotool(string arguments)
