@@ -17,7 +17,6 @@ namespace WaterExample
         private VertexBuffer _vertexBuffer;
         private IndexBuffer _indexBuffer;
         private Effect _effect;
-        private Texture2D _waveMap0, _waveMap1;
         private int _nVertices, _nIndices;
 
         #endregion
@@ -41,8 +40,8 @@ namespace WaterExample
         public override void Initialize()
         {
             _effect = Game.Content.Load<Effect>("Shaders/WaterEffect");
-            _waveMap0 = Game.Content.Load<Texture2D>(Options.WaveMapAsset0);
-            _waveMap1 = Game.Content.Load<Texture2D>(Options.WaveMapAsset1);
+            _effect.Parameters["WaveMap0"].SetValue(Game.Content.Load<Texture2D>(Options.WaveMapAsset0));
+            _effect.Parameters["WaveMap1"].SetValue(Game.Content.Load<Texture2D>(Options.WaveMapAsset1));
             CreateGrid();
             base.Initialize();
         }
@@ -108,8 +107,6 @@ namespace WaterExample
             _effect.Parameters["Projection"].SetValue(Camera.Projection);
             _effect.Parameters["CameraPosition"].SetValue(Camera.Position);
             _effect.Parameters["WaterColor"].SetValue(Options.WaterColor);
-            _effect.Parameters["WaveMap0"].SetValue(_waveMap0);
-            _effect.Parameters["WaveMap1"].SetValue(_waveMap1);
             _effect.Parameters["WaveMapOffset0"].SetValue(Options.WaveMapOffset0);
             _effect.Parameters["WaveMapOffset1"].SetValue(Options.WaveMapOffset1);
             _effect.Parameters["WaveMapScale"].SetValue(Options.WaveMapScale);

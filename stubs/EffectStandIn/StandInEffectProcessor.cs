@@ -169,8 +169,6 @@ public class StandInEffectProcessor : EffectProcessor
         if (m.Groups[3].Success)
             p.Elements = int.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
         Match numeric = Regex.Match(lower, @"^(float|half|double|int|bool)([1-4])?(?:x([1-4]))?$");
-        if (lower == "matrix")
-            numeric = Regex.Match("float4x4", @"^(float)(4)x(4)$");
         if (numeric.Success)
         {
             string scalar = numeric.Groups[1].Value;
@@ -201,9 +199,7 @@ public class StandInEffectProcessor : EffectProcessor
         switch (lower)
         {
             case "texture": p.ParameterType = 5; return p;
-            case "texture1d": p.ParameterType = 6; return p;
             case "texture2d": p.ParameterType = 7; return p;
-            case "texture3d": p.ParameterType = 8; return p;
             case "texturecube": p.ParameterType = 9; return p;
             default: return null;
         }
