@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -13,6 +15,15 @@ using Xunit;
 
 static class Play
 {
+    // Xvfb resets when its last client leaves, as it does between two games. A game that starts
+    // during the reset finds no X server, and SDL then runs it on its offscreen driver, where no
+    // mouse or window of the X server reaches it. One connection held for the whole run stops that.
+    [ModuleInitializer]
+    internal static void HoldTheXServer() => XOpenDisplay(null);
+
+    [DllImport("libX11.so.6")]
+    static extern IntPtr XOpenDisplay(string displayName);
+
     // Each game's platform hands Keyboard a list of its own.
     static List<Keys> HeldKeys =>
         (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
