@@ -32,13 +32,15 @@ public sealed class WaterExampleTests : IDisposable
     public void NumpadPlusMinusChangeTheWaveHeightAndOLTheFrequency()
     {
         _game.RunOneFrame();
-        Hold(_game, 2, Keys.Add);
+        Hold(_game, 1, Keys.Add);
         Assert.True(Water.WaveHeight > 0);
-        Hold(_game, 4, Keys.Subtract);
+        Water.WaveHeight = 0;
+        Hold(_game, 1, Keys.Subtract);
         Assert.True(Water.WaveHeight < 0);
-        Hold(_game, 2, Keys.O);
+        Hold(_game, 1, Keys.O);
         Assert.True(Water.Options.WaveMapScale > 2);
-        Hold(_game, 4, Keys.L);
+        Water.Options.WaveMapScale = 2;
+        Hold(_game, 1, Keys.L);
         Assert.True(Water.Options.WaveMapScale < 2);
         Assert.Equal(Water.WaveHeight, Field<Effect>(Water, "_effect").Parameters["WaveHeight"].GetValueSingle());
     }
