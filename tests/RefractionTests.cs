@@ -101,6 +101,13 @@ public sealed class RefractionTests : IDisposable
         Assert.Same(Field<TextureCube>(_game, "_textureCube"), snellsLaw.DynamicCube);
         Hold(_game, 3, Keys.C);
         Assert.Null(snellsLaw.DynamicCube);
+
+        // Each face starts white where nothing is drawn: with the sky box hidden, its corners.
+        _game.Components.OfType<SkyBox>().Single().Visible = false;
+        _game.RunOneFrame();
+        var face = new Color[512 * 512];
+        Field<TextureCube>(_game, "_textureCube").GetData(CubeMapFace.PositiveY, face);
+        Assert.Equal(Color.White, face[0]);
     }
 
     [Fact]
@@ -125,6 +132,7 @@ public sealed class RefractionTests : IDisposable
         }
 
         var camera = (TargetCamera)TheCamera;
+        Assert.Equal(Vector3.Up, camera.Up, new Vector3Tolerance());
         Vector3 lookAt = camera.LookAt;
         DragRight(_game, 100);
         Assert.True(Vector3.Dot(Vector3.Normalize(lookAt), camera.LookAt) < 0.999f);

@@ -26,6 +26,13 @@ public sealed class WaterExampleTests : IDisposable
         Assert.Same(Field<TextureCube>(_game, "_textureCube"), Water.CubeMap);
         Assert.Same(Water.CubeMap, Field<Effect>(Water, "_effect").Parameters["CubeMap"].GetValueTextureCube());
         Assert.Equal(("0.00", "2.00"), (Water.WaveHeight.ToString("F"), Water.Options.WaveMapScale.ToString("F")));
+
+        // Each face starts white where nothing is drawn: with the sky box hidden, the sky above.
+        _game.Components.OfType<SkyBox>().Single().Visible = false;
+        _game.RunOneFrame();
+        var face = new Color[512 * 512];
+        Water.CubeMap.GetData(CubeMapFace.PositiveY, face);
+        Assert.Equal(Color.White, face[0]);
     }
 
     [Fact]
@@ -69,6 +76,7 @@ public sealed class WaterExampleTests : IDisposable
         Assert.Equal(Matrix.CreateLookAt(Camera.Position, Camera.Position + Vector3.UnitX, Vector3.Up), cubeMap[0]);
 
         var camera = _game.Components.OfType<TargetCamera>().Single();
+        Assert.True(camera.Up.Y > 0);
         Vector3 lookAt = camera.LookAt;
         DragRight(_game, 100);
         Assert.True(Vector3.Dot(Vector3.Normalize(lookAt), camera.LookAt) < 0.999f);
@@ -100,11 +108,12 @@ public sealed class WaterExampleTests : IDisposable
         _game.RunOneFrame();
         Terrain terrain = Field<Terrain>(_game, "_terrain");
         // A 4 x 4 map, cells 4 apart, heights up to 500: texel (2,2) lies at the origin.
-        Assert.Equal(500f, terrain.GetHeightAtPosition(0, 0, out float steepness));
+        // The mesh is drawn 200 lower than the map's heights, and so is the height returned.
+        Assert.Equal(300f, terrain.GetHeightAtPosition(0, 0, out float steepness));
         Assert.Equal(Math.Atan(300 / (4 * Math.Sqrt(2))), steepness, 5);
-        Assert.Equal(350f, terrain.GetHeightAtPosition(2, 2, out _), 3);
-        Assert.Equal(100f, terrain.GetHeightAtPosition(-1000, -1000, out _), 3);
-        Assert.Equal(200f, terrain.GetHeightAtPosition(1000, 1000, out steepness), 3);
+        Assert.Equal(150f, terrain.GetHeightAtPosition(2, 2, out _), 3);
+        Assert.Equal(-100f, terrain.GetHeightAtPosition(-1000, -1000, out _), 3);
+        Assert.Equal(0f, terrain.GetHeightAtPosition(1000, 1000, out steepness), 3);
         Assert.Equal(0f, steepness);
     }
 

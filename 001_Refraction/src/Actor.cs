@@ -83,7 +83,7 @@ namespace Refraction
                     effect.Techniques[0].Passes[0].Apply();
 
                     _game.GraphicsDevice.DrawIndexedPrimitives(
-                        PrimitiveType.TriangleList, 0, 0, part.NumVertices, 0, part.PrimitiveCount);
+                        PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                 }
             }
         }
@@ -108,7 +108,7 @@ namespace Refraction
                     _effect.Techniques[0].Passes[0].Apply();
 
                     _game.GraphicsDevice.DrawIndexedPrimitives(
-                        PrimitiveType.TriangleList, 0, 0, part.NumVertices, 0, part.PrimitiveCount);
+                        PrimitiveType.TriangleList, part.VertexOffset, 0, part.NumVertices, part.StartIndex, part.PrimitiveCount);
                 }
             }
         }

@@ -89,7 +89,7 @@ namespace Refraction
         {
             get
             {
-                return Vector3.Cross(target, side);
+                return up;
             }
         }
 
@@ -135,9 +135,11 @@ namespace Refraction
         public override void Update(GameTime gameTime)
         {
             forward = new Vector3(target.X - position.X, 0.0f, target.Z - position.Z);
-            forward.Normalize();
+            if (forward != Vector3.Zero)
+                forward.Normalize();
             side = Vector3.Cross(forward, Vector3.Up);
-            side.Normalize();
+            if (side != Vector3.Zero)
+                side.Normalize();
             if (IsAppActive)
             {
                 MouseState currentState = Mouse.GetState();
@@ -208,7 +210,7 @@ namespace Refraction
 
             // Calculate the target and up vector based on the rotation matrix
             target = followTargetPosition + Vector3.Transform(targetOffset, rotationMatrix);
-            Vector3 up = Vector3.Transform(Vector3.Up, rotationMatrix);
+            up = Vector3.Transform(Vector3.Up, rotationMatrix);
 
             // Calculate the new view matrix
             view = Matrix.CreateLookAt(position, target, up);

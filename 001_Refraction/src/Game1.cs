@@ -260,15 +260,15 @@ namespace Refraction
             {
                 Camera.view = _cubeMapMatrices[i];
 
-                GraphicsDevice.Clear(Color.White);
                 GraphicsDevice.SetRenderTargets(_renderTargetCubeMapFaceTemp);
+                GraphicsDevice.Clear(Color.White);
                 
                 base.Draw(gameTime);
                 
                 GraphicsDevice.SetRenderTargets(null);
 
-                GraphicsDevice.Clear(Color.White);
                 GraphicsDevice.SetRenderTargets(_renderTargetCubeMapFace);
+                GraphicsDevice.Clear(Color.White);
                 spriteBatch.Begin();
                 spriteBatch.Draw(_renderTargetCubeMapFaceTemp, new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height),
                                                                 new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height),

@@ -63,7 +63,7 @@ namespace Refraction
         {
             get
             {
-                return Vector3.Cross(lookAt, side);
+                return Vector3.Cross(side, lookAt);
             }
         }
 

@@ -123,8 +123,8 @@ namespace WaterExample
         }
         private void RenderCubeMapFace(GameTime gameTime)
         {
-            GraphicsDevice.Clear(Color.White); //Color.White als neutrale Farbe, da bei Wasser String mit der Grundfarbe multipliziert wird
             GraphicsDevice.SetRenderTargets(_renderTargetCubeMapFaceTemp);
+            GraphicsDevice.Clear(Color.White); //Color.White als neutrale Farbe, da bei Wasser String mit der Grundfarbe multipliziert wird
             _terrain.Draw(Camera.View, Camera.Projection);
             base.Draw(gameTime);
             GraphicsDevice.SetRenderTargets(null);

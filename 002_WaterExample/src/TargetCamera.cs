@@ -40,7 +40,7 @@ namespace WaterExample
 
         public Vector3 Up
         {
-            get { return Vector3.Cross(_lookAt, _side); }
+            get { return Vector3.Cross(_side, _lookAt); }
         }
 
         #endregion

@@ -143,9 +143,9 @@ namespace WaterExample
 
             // The blend weight is the average of the two fractional offsets, so height is
             // interpolated along that same diagonal only; at offsets (0.5, 0.5) h is 0.5, halfway
-            // between h00 and h11.
+            // between h00 and h11. It is lowered by 200 units, as CreateVertices lowers the mesh.
             var h = (x - x0 + (z - z0))/2f;
-            var ret = MathHelper.Lerp(h00, h11, h);
+            var ret = MathHelper.Lerp(h00, h11, h) - 200;
             return ret;
         }
 
