@@ -49,7 +49,7 @@ namespace WaterExample
                 CellSpacing = 8f, WaveMapScale = 2, Height = 256, Width = 256, WaveMapVelocity0 = new Vector2(.01f,.01f),
                 WaveMapVelocity1 = new Vector2(.01f, .02f),WaterColor = new Vector4(0.0f, 0.15f, .115f, 1),WaterPosition = new Vector3(0,0,0)
             };
-            //Initialisieren von Wasser (nach SkyBox, da es diese Ã¼berlagert)
+            //Initialisieren von Wasser (nach SkyBox, da es diese überlagert)
             _waterC = new WaterC(this)
             {
                 Options = waterOptions,
@@ -86,7 +86,7 @@ namespace WaterExample
         {
             if (Keyboard.GetState().IsKeyDown(Keys.Escape))
                 Exit();
-            LoadCubeMatrices(); //Position der Camera kÃ¶nnte verÃ¤ndert worden sein
+            LoadCubeMatrices(); //Position der Camera könnte verändert worden sein
             base.Update(gameTime);
         }
 
@@ -116,7 +116,7 @@ namespace WaterExample
             {
                 Camera.View = _cubeMapMatrices[i];
                 RenderCubeMapFace(gameTime);
-                FlipRenderTargetHorizontal(); //TextureCube verlangt eine 2D horizontal geflippte Textur welche dafÃ¼r benutzt wird
+                FlipRenderTargetHorizontal(); //TextureCube verlangt eine 2D horizontal geflippte Textur welche dafür benutzt wird
                 _renderTargetCubeMapFace.GetData(_faceData);
                 _textureCube.SetData((CubeMapFace)i, _faceData);
             }

@@ -10,7 +10,7 @@ namespace WaterExample
     {
         private readonly float _blurAmount;
 
-        //Settings welche an den Shader weitergegeben werden, speichern wieviel umliegender Pixel benutzt werden um den aktuellen Pixel zu verÃ¤ndern
+        //Settings welche an den Shader weitergegeben werden, speichern wieviel umliegender Pixel benutzt werden um den aktuellen Pixel zu verändern
         private readonly float[] _weightsH, _weightsV;
         private readonly Vector2[] _offsetsH, _offsetsV;
 
@@ -47,11 +47,11 @@ namespace WaterExample
 
                 Vector2 delta = new Vector2(w, h) * sampleOffset;
 
-                //Offsets fÃ¼r die bessere Techinique entsprechend umrechnen
+                //Offsets für die bessere Techinique entsprechend umrechnen
                 offsets[i * 2 + 1] = delta;
                 offsets[i * 2 + 2] = -delta;
             }
-            //Weichzeichnen anhand der gewichteten StÃ¤rke
+            //Weichzeichnen anhand der gewichteten Stärke
             for (int i = 0; i < weights.Length; i++)
             {
                 weights[i] /= total;

@@ -5,7 +5,7 @@ namespace WaterExample
     {
         #region Fields
         /**
-         * GraphicsDevice welches die LÃ¶sung benutzt
+         * GraphicsDevice welches die Lösung benutzt
          */
         protected GraphicsDevice GraphicsDevice;
         /**
@@ -18,7 +18,7 @@ namespace WaterExample
          */
         public int GlobalWidth;
         /**
-         * HÃ¶he des Resultats welches von diesem Objekt erstellt wird
+         * Höhe des Resultats welches von diesem Objekt erstellt wird
          */
         public int GlobalHeight;
         #endregion
