@@ -387,10 +387,10 @@ namespace Refraction
             DrawInfo();
         }
 
-        private void DrawBackgroundScene(RenderTarget2D renderTaregt)
+        private void DrawBackgroundScene(RenderTarget2D renderTarget)
         {
             spriteBatch.Begin();
-            spriteBatch.Draw(renderTaregt, new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height), Color.White);
+            spriteBatch.Draw(renderTarget, new Rectangle(0, 0, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height), Color.White);
             spriteBatch.End();
         }
 

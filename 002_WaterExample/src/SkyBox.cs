@@ -52,8 +52,8 @@ namespace WaterExample
 
             // Scale, then rotate, then move to camera plus offset: with the camera at (10,5,0),
             // the default box is scaled by 200 and centred at (10,-95,0).
-            var x = Matrix.CreateScale(MyScale)*Matrix.CreateFromQuaternion(MyRotation)*Matrix.CreateTranslation(Camera.Position + MyPosition);
-            _shader.Parameters["World"].SetValue(x);
+            var world = Matrix.CreateScale(MyScale)*Matrix.CreateFromQuaternion(MyRotation)*Matrix.CreateTranslation(Camera.Position + MyPosition);
+            _shader.Parameters["World"].SetValue(world);
             _shader.Parameters["View"].SetValue(Camera.View);
             _shader.Parameters["Projection"].SetValue(Camera.Projection);
             _shader.Parameters["surfaceTexture"].SetValue(Environ);

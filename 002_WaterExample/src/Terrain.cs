@@ -109,7 +109,7 @@ namespace WaterExample
             GetHeights();
             CreateVertices();
             CreateIndices();
-            GenNormalsBinormalsTangents();
+            GenerateNormals();
 
             _vertexBuffer.SetData(_vertices);
             _indexBuffer.SetData(_indices);
@@ -181,7 +181,7 @@ namespace WaterExample
                     pos += offset;
                     // Texture coordinates run from 0 up to (n-1)/n, so they stop just short of 1.
                     var texCoord = new Vector2((float) x/_width, (float) z/_length);
-                    // Normals start at zero so GenNormalsBinormalsTangents can sum face normals
+                    // Normals start at zero so GenerateNormals can sum face normals
                     // into them.
                     _vertices[z*_width + x] = new VertexPositionNormalTexture(pos, Vector3.Zero, texCoord);
                 }
@@ -214,7 +214,7 @@ namespace WaterExample
             }
         }
 
-        private void GenNormalsBinormalsTangents()
+        private void GenerateNormals()
         {
             //normals
             for (var i = 0; i < _nIndices; i += 3)
@@ -231,7 +231,7 @@ namespace WaterExample
                 _vertices[_indices[i + 1]].Normal += tri;
                 _vertices[_indices[i + 2]].Normal += tri;
             }
-            //nromalize
+            //normalize
             for (var i = 0; i < _nVertices; i++)
                 _vertices[i].Normal.Normalize();
         }
