@@ -75,10 +75,8 @@ namespace Refraction
                 {
                     effect.Parameters["World"].SetValue(world);
 
-                    VertexBuffer vb = part.VertexBuffer;
-                    IndexBuffer ib = part.IndexBuffer;
-                    _game.GraphicsDevice.SetVertexBuffer(vb);
-                    _game.GraphicsDevice.Indices = ib;
+                    _game.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
+                    _game.GraphicsDevice.Indices = part.IndexBuffer;
 
                     effect.Techniques[0].Passes[0].Apply();
 
@@ -100,10 +98,8 @@ namespace Refraction
                 {
                     _effect.Parameters["World"].SetValue(world);
 
-                    VertexBuffer vb = part.VertexBuffer;
-                    IndexBuffer ib = part.IndexBuffer;
-                    _game.GraphicsDevice.SetVertexBuffer(vb);
-                    _game.GraphicsDevice.Indices = ib;
+                    _game.GraphicsDevice.SetVertexBuffer(part.VertexBuffer);
+                    _game.GraphicsDevice.Indices = part.IndexBuffer;
 
                     _effect.Techniques[0].Passes[0].Apply();
 

@@ -55,7 +55,7 @@ namespace Refraction
         {
             // Get the backbuffer height and width from the graphics device manager.
             PresentationParameters pp = Game.GraphicsDevice.PresentationParameters;
-            float aspectRatio = (float)pp.BackBufferWidth / (float)pp.BackBufferHeight;
+            float aspectRatio = (float)pp.BackBufferWidth / pp.BackBufferHeight;
            
             // Generate the perspective matrix using the aspect ratio and FOV.
             projection = Matrix.CreatePerspectiveFieldOfView(FOV, aspectRatio,

@@ -62,12 +62,7 @@ namespace Refraction
             Camera camera = new TargetCamera(new Vector3(10, 0, 0), Vector3.Zero, this);
             Components.Add(camera);
 
-            string[] skyBoxAssets = new string[]
-            {
-                "Textures/cubeMap"
-            };
-
-            SkyBox skyBox = new SkyBox(this, "Models/skybox", "Shaders/skybox", skyBoxAssets[0]);
+            SkyBox skyBox = new SkyBox(this, "Models/skybox", "Shaders/skybox", "Textures/cubeMap");
             Components.Add(skyBox);
 
             _cModel = new CModel(this, new Vector3(10, 0, 0));
@@ -436,7 +431,7 @@ namespace Refraction
 
         private void LoadCubeMatrices()
         {
-            _cubeMapProjection = Matrix.CreatePerspectiveFieldOfView(90.0f * ((float)Math.PI / 180.0f), 1.0f, 0.1f, 10000);
+            _cubeMapProjection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver2, 1.0f, 0.1f, 10000);
 
             Vector3 pos = Vector3.Zero;
             

@@ -17,10 +17,6 @@ namespace Refraction
 
         protected override void LoadContent()
         {
-            IGraphicsDeviceService gdService =
-                (IGraphicsDeviceService)base.Game.Services.GetService(
-                typeof(IGraphicsDeviceService));
-
             // The vertex positions here are placeholders, and Render overwrites them. Each vertex
             // keeps its UV: 0 (1,1), 1 (0,1), 2 (0,0), 3 (1,0).
             this.verts = new VertexPositionTexture[4];

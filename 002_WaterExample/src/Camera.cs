@@ -49,7 +49,7 @@ namespace WaterExample
         private void GeneratePerspectiveProjectionMatrix(float fov)
         {
             PresentationParameters pp = Game.GraphicsDevice.PresentationParameters;
-            float aspectRatio = (float)pp.BackBufferWidth / (float)pp.BackBufferHeight;
+            float aspectRatio = (float)pp.BackBufferWidth / pp.BackBufferHeight;
             Projection = Matrix.CreatePerspectiveFieldOfView(fov, aspectRatio, 0.1f, 10000f);
         }
 

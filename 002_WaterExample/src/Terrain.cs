@@ -145,8 +145,7 @@ namespace WaterExample
             // interpolated along that same diagonal only; at offsets (0.5, 0.5) h is 0.5, halfway
             // between h00 and h11. It is lowered by 200 units, as CreateVertices lowers the mesh.
             var h = (x - x0 + (z - z0))/2f;
-            var ret = MathHelper.Lerp(h00, h11, h) - 200;
-            return ret;
+            return MathHelper.Lerp(h00, h11, h) - 200;
         }
 
         private void GetHeights()
@@ -161,7 +160,7 @@ namespace WaterExample
                     // z*_width + x; R = 255 maps to the full _height, so with _height 50, R = 102
                     // gives 20.
                     var height = colors[z * _width + x].R;
-                    var h = height/(255f);
+                    var h = height/255f;
                     _heights[x, z] = h*_height;
                 }
         }
