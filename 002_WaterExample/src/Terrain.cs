@@ -25,6 +25,12 @@ namespace WaterExample
         private readonly IndexBuffer _indexBuffer;
         private float[,] _heights;
 
+        /// <summary>
+        /// How far below the height map's values the mesh lies; GetHeightAtPosition lowers its
+        /// result by the same amount.
+        /// </summary>
+        private const float MeshDepth = 200;
+
         private readonly float _height;
         private readonly float _cellSize;
         private readonly float _textureTiling;
@@ -143,9 +149,9 @@ namespace WaterExample
 
             // The blend weight is the average of the two fractional offsets, so height is
             // interpolated along that same diagonal only; at offsets (0.5, 0.5) h is 0.5, halfway
-            // between h00 and h11. It is lowered by 200 units, as CreateVertices lowers the mesh.
+            // between h00 and h11. It is lowered by MeshDepth, as CreateVertices lowers the mesh.
             var h = (x - x0 + (z - z0))/2f;
-            return MathHelper.Lerp(h00, h11, h) - 200;
+            return MathHelper.Lerp(h00, h11, h) - MeshDepth;
         }
 
         private void GetHeights()
@@ -168,9 +174,9 @@ namespace WaterExample
         private void CreateVertices()
         {
             _vertices = new VertexPositionNormalTexture[_nVertices];
-            // The offset centres the grid on the origin in X and Z and lowers it by 200 units in
+            // The offset centres the grid on the origin in X and Z and lowers it by MeshDepth in
             // Y.
-            var offset = new Vector3(_width / 2f * _cellSize, 200, _length / 2f * _cellSize);
+            var offset = new Vector3(_width / 2f * _cellSize, MeshDepth, _length / 2f * _cellSize);
             offset = -offset;
             for (var z = 0; z < _length; z++)
             {
